@@ -100,6 +100,36 @@ namespace Book25Module
             return GetNextChapterParentID(ref position, ref ID);
         }
 
+        public override bool BBookSearch(string strPhrase, ref bool needReindex)
+        {
+            return BookSearch(strPhrase, ref needReindex);
+        }
+
+        public override bool BGetNextBookSearchResult(ref int position, ref BookSearchResult result)
+        {
+            return GetNextBookSearchResult(ref position, ref result);
+        }
+
+        public override void BDeleteBookSearchResults()
+        {
+            DeleteBookSearchResults();
+        }
+
+        public override void BRebuildIndex()
+        {
+            RebuildIndex();
+        }
+
+        public override bool BGetIndexingProgress(ref int type, ref int position, ref int maxPosition)
+        {
+            return GetIndexingProgress(ref type, ref position, ref maxPosition);
+        }
+
+        public override void BBreakIndexing()
+        {
+            BreakIndexing();
+        }
+
         public override int BOOKID
         {
             get
@@ -230,11 +260,11 @@ namespace Book25Module
                                                 contentType = InternaTypes.ContentType.Movie;
                                             }
 
-                                            string description = EnumDescription.GetDescription(contentType) + " ";
+                                            string description = EnumDescription.GetDescription(contentType);
                                             if (contentType == InternaTypes.ContentType.Chapter)
                                             {
                                                 int dotIndex = url.IndexOf(".");
-                                                description += url.Substring(dotIndex + 1, url.Length - dotIndex - 1);
+                                                description += " " + url.Substring(dotIndex + 1, url.Length - dotIndex - 1);
                                             }
 
                                             int spaceIndex = title.IndexOf(" ");

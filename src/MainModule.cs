@@ -1,0 +1,8 @@
+using PluginBase;
+
+namespace Book25Module
+{
+    public class MainModule : BookMainPanel
+    {
+    }
+}
