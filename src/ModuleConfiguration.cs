@@ -283,8 +283,7 @@ namespace Book25Module
                                             url = CommonModule.Properties.Resources.MpInterna + "//" + url.Replace("/", "/?");
                                             url = url + "&" + query;
 
-                                            SearchHit hit = new SearchHit(description, url, "", position - 1, position, -1);
-                                            results.Add(hit);
+                                            results.Add(new SearchHit(description, url, "", position - 1, position, -1));
                                         }
 
                                         _commonBooksManager.BDeleteBookSearchResults();
