@@ -179,7 +179,7 @@ namespace Book25Module
             _bookName = "Pediatria";
             _description = "„Pediatria w pytaniach i odpowiedziach”";
             _orderNr = 25;
-            _moduleId = 25;
+            _moduleId = BOOKID;
             _showInMainMenu = false;
             _commonBooksManager = new Book23BooksManager();
         }
